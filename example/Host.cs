@@ -39,7 +39,7 @@ public static class Host
     }
 
     // The loader: a new GameObject that gets the plugin as a component.
-    public static KurisuPlugin StartPlugin() => new GameObject("BepInEx").AddComponent<KurisuPlugin>();
+    public static void StartPlugin() => new GameObject("BepInEx").AddComponent<KurisuPlugin>();
 
     // A language with one string of the game's own, whose strings are then loaded.
     public static Language LoadLanguage()
