@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace RoR2
 {
-    public enum BodyIndex { None = -1 }
+    public enum BodyIndex { }
 
     public class ResourceAvailability
     {
