@@ -172,7 +172,7 @@ namespace Kurisu
 
                 TryCatchThrow("Icon", Icon);
 
-                (skin as ScriptableObject).name = skinName;
+                skin.name = skinName;
                 // Must match the token registered in LanguageLoadStrings for the name to show.
                 skin.nameToken = "QUABEZA_SKIN_KURISUSKIN_NAME";
                 skin.rootObject = model;
