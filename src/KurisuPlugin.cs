@@ -4,12 +4,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Reflection;
 using System.Linq;
-using BepInEx.Configuration;
 using System;
 using System.IO;
 using RoR2.ContentManagement;
 using UnityEngine.AddressableAssets;
-using MonoMod.RuntimeDetour;
 using MonoMod.RuntimeDetour.HookGen;
 
 namespace Kurisu

@@ -41,9 +41,3 @@ namespace BepInEx.Logging
         private void Log(string level, object data) => Console.WriteLine($"[{level}: {sourceName}] {data}");
     }
 }
-
-namespace BepInEx.Configuration
-{
-    // Only here for the plugin's using directive.
-    public class ConfigFile { }
-}
