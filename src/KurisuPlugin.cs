@@ -206,8 +206,8 @@ namespace Kurisu
                     new CharacterModel.RendererInfo
                     {
                             // Loading an already-loaded asset returns the same Material, so this
-                            // one already carries the HGStandard shader set in ReplaceShaders.
-                            // That only holds because ReplaceShaders ran first, in Start.
+                            // one carries the HGStandard shader set in ReplaceShaders, whichever
+                            // of the two runs first.
                             defaultMaterial = assetBundle.LoadAsset<Material>("Assets/Resources/Kurisu.mat"),
                             defaultShadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On,
                             ignoreOverlays = false,
